@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using Windows.Foundation;
+using Windows.Foundation.Collections;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using CommonLib.Data;
+using System.Collections.Specialized;
+using Torrent.API;
+
+namespace Torrent.UI
+{
+    /// <summary>
+    /// Keeps a log list scrolled to its newest entry whenever the bound collection changes.
+    /// </summary>
+    public class LogViewer : Control
+    {
+        ItemsControl log;
+        ScrollViewer scroll;
+        public LogViewer()
+        {
+        }
+
+        /// <summary>
+        /// Looks up the template parts and subscribes again on every size change, so each resize
+        /// adds one more handler.
+        /// </summary>
+        void LogViewer_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            // First() throws if the template holds no ScrollViewer or ItemsControl.
+            scroll = this.FindChildren<ScrollViewer>().First() as ScrollViewer;
+            log = this.FindChildren<ItemsControl>().First() as ItemsControl;
+            
+            // The ItemsSource must implement INotifyCollectionChanged, or c is null and the next
+            // line throws.
+            var c = log.ItemsSource as INotifyCollectionChanged;
+            c.CollectionChanged += src_CollectionChanged;
+        }
+
+        void src_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            // Double.MaxValue scrolls to the bottom, because the offset is limited to the
+            // scrollable extent.
+            scroll.ScrollToVerticalOffset(Double.MaxValue);
+        }
+    }
+}
