@@ -41,7 +41,7 @@ namespace Torrent
         private ContentControl mainframe;
         private static Popup popup;
         private Windows.UI.Xaml.Window window;
-        private bool canShowNewToast;
+        private bool canShowNewToast = true;
 
         private async void App_Suspending(object sender, SuspendingEventArgs e)
         {

@@ -36,7 +36,7 @@ namespace Torrent
         {
             try
             {
-                return instance.ResolveIpToCountry(address.GetIP());
+                return instance.ResolveIpToCountry(address);
             }
             catch
             {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
 using Torrent.ViewModel;
-using Torrent.GeneratedCode;
 
 namespace Torrent
 {

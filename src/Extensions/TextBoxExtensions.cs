@@ -50,7 +50,7 @@ namespace Torrent.Extensions
             if (!int.TryParse(val, out num))
                 tb.Text = "0";
             // This also removes leading zeros, so "007" becomes "7".
-            if (val != num.ToString())
+            if (tb.Text != num.ToString())
                 tb.Text = num.ToString();
         }
 

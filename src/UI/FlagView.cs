@@ -1,6 +1,7 @@
 using Windows.Foundation;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Media;
 
 namespace Torrent.UI
 {
@@ -17,11 +18,21 @@ namespace Torrent.UI
         /// <summary>
         /// Defaults to null, so a new FlagView has no country until one is bound or set.
         /// </summary>
-        public static readonly DependencyProperty CountryCodeProperty = DependencyProperty.Register("CountryCode", typeof(string), typeof(FlagView), new PropertyMetadata(null));
+        public static readonly DependencyProperty CountryCodeProperty = DependencyProperty.Register("CountryCode", typeof(string), typeof(FlagView), new PropertyMetadata(null, (d, e) => ((FlagView)d).Flag = e.NewValue == null ? null : Flags.Instance[(string)e.NewValue]));
         public string CountryCode
         {
             get { return (string)GetValue(CountryCodeProperty); }
             set { SetValue(CountryCodeProperty, value); }
+        }
+
+        /// <summary>
+        /// The flag of CountryCode, for the template to show.
+        /// </summary>
+        public static readonly DependencyProperty FlagProperty = DependencyProperty.Register("Flag", typeof(ImageSource), typeof(FlagView), new PropertyMetadata(null));
+        public ImageSource Flag
+        {
+            get { return (ImageSource)GetValue(FlagProperty); }
+            private set { SetValue(FlagProperty, value); }
         }
     }
 }

@@ -4,9 +4,8 @@ using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
-using CommonLib.Data;
 using System.Collections.Specialized;
-using Torrent.API;
+using Torrent.Utils;
 
 namespace Torrent.UI
 {
@@ -19,6 +18,7 @@ namespace Torrent.UI
         ScrollViewer scroll;
         public LogViewer()
         {
+            this.SizeChanged += LogViewer_SizeChanged;
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Common;
 using Common.Input;
-using Common.Media;
+using Torrent.Utils;
 using Torrent.UI;
 using Torrent.ViewModel;
 using Windows.UI.Xaml;

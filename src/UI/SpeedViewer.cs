@@ -9,6 +9,7 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Shapes;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Data;
+using Torrent.Utils;
 
 namespace Torrent.UI
 {
@@ -23,6 +24,11 @@ namespace Torrent.UI
         Brush upBrush;
         Polyline plineDown;
         Polyline plineUp;
+
+        public SpeedViewer()
+        {
+            this.SizeChanged += SpeedViewer_SizeChanged;
+        }
 
         protected override void OnApplyTemplate()
         {

@@ -1,4 +1,3 @@
-using CommonLib.Net;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,9 +2,6 @@ using Common.ComponentModel;
 using MonoTorrent.Client;
 using System;
 using System.Text.RegularExpressions;
-using Torrent.Data;
-using CommonLib.Extensions;
-using Windows.Networking;
 using System.Net;
 
 
@@ -76,7 +73,7 @@ namespace Torrent.ViewModel
             this.peer = peer;
             IP = peer.Uri.ToString();
             // The country is resolved once from the host part of the URI, without the port.
-            CountryCode = GeoIP.ResolveIpToCountry(new IPAddress(new HostName(peer.Uri.Host)));
+            CountryCode = GeoIP.ResolveIpToCountry(IPAddress.Parse(peer.Uri.Host));
             Client = peer.ClientApp.Client.ToString();
         }
 
