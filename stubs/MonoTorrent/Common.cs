@@ -92,11 +92,6 @@ namespace MonoTorrent.Common
         {
             return BitConverter.ToInt32(this.hash, 0);
         }
-
-        public override string ToString()
-        {
-            return this.ToHex();
-        }
     }
 
     /// <summary>

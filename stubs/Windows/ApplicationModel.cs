@@ -262,8 +262,6 @@ namespace Windows.UI.Popups
         private readonly string content;
         private readonly string title;
 
-        public MessageDialog(string content) : this(content, string.Empty) { }
-
         public MessageDialog(string content, string title)
         {
             this.content = content;

@@ -87,7 +87,7 @@ namespace Windows.Foundation.Collections
     /// <summary>
     /// Values kept in a file: a missing key reads as null and setting null removes the key.
     /// </summary>
-    internal class PropertySet : Dictionary<string, object>, IPropertySet, IDictionary<string, object>
+    internal class PropertySet : Dictionary<string, object>, IPropertySet
     {
         private readonly string path;
 
@@ -113,21 +113,6 @@ namespace Windows.Foundation.Collections
                         base[key] = value;
                     this.Save();
                 }
-            }
-        }
-
-        object IDictionary<string, object>.this[string key]
-        {
-            get { return this[key]; }
-            set { this[key] = value; }
-        }
-
-        public new void Clear()
-        {
-            lock (this)
-            {
-                base.Clear();
-                this.Save();
             }
         }
 

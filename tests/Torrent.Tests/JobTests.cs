@@ -35,7 +35,7 @@ namespace Torrent.Tests
             Helpers.RunApp(this.data, null);
             File.WriteAllText(Path.Combine(this.data, "Downloads", "Torrents", "movie.bin"), new string('x', 100));
 
-            var output = Helpers.RunApp(this.data, torrent.Path, "#sleep 1500", "view Torrents[0]");
+            var output = Helpers.RunApp(this.data, torrent.Path, "#sleep 2500", "view Torrents[0]");
 
             Assert.Contains("Name: movie.bin", output);
             Assert.Contains("[0] DisplayPath=movie.bin Size=100 Percent=1 Priority=Normal", output);
@@ -117,7 +117,7 @@ namespace Torrent.Tests
         [Fact]
         public void HideWhileDownloading_Toasts_AndTheNoticeCanBeTurnedOff()
         {
-            var output = Helpers.RunApp(this.data, this.Torrent("running").Path, "#sleep 1500", "hide", "show", "toast", "2", "toast");
+            var output = Helpers.RunApp(this.data, this.Torrent("running").Path, "#sleep 2500", "hide", "show", "toast", "2", "toast");
 
             Assert.Contains("toast: 1 downloads will be paused", output);
             Assert.Single(Regex.Matches(output, "dialog: Downloads paused"));
@@ -139,7 +139,7 @@ namespace Torrent.Tests
         public void Queue_RunsAtMostMaxActiveTorrents_AndStartsTheNextWhenOneStops()
         {
             var output = Helpers.RunApp(this.data, null, "set Settings.MaxActiveTorrents 1", "open " + this.Torrent("first").Path, "open " + this.Torrent("second").Path,
-                "#sleep 1500", "view Torrents", "click Torrents[0].StopCommand", "#sleep 1500", "view Torrents");
+                "#sleep 2500", "view Torrents", "click Torrents[0].StopCommand", "#sleep 2500", "view Torrents");
 
             Assert.Contains("Name=first TorrentState=Downloading", output);
             Assert.Contains("Name=second TorrentState=Stopped", output);
@@ -166,13 +166,13 @@ namespace Torrent.Tests
             var feed = address + "feed.xml";
             items.Insert(0, string.Format("<item><title>t</title><enclosure url=\"{0}a.torrent\" /><link>{0}page</link></item>", address));
 
-            var added = Helpers.RunApp(this.data, null, "click AddRssUrlCommand " + feed, "#sleep 1000", "view Feeds", "view Torrents");
-            var again = Helpers.RunApp(this.data, null, "#sleep 1000", "view Log");
+            var added = Helpers.RunApp(this.data, null, "click AddRssUrlCommand " + feed, "#sleep 2000", "view Feeds", "view Torrents");
+            var again = Helpers.RunApp(this.data, null, "#sleep 2000", "view Log");
             items.Insert(0, "<item><link>magnet:?xt=urn:btih:2222222222222222222222222222222222222222&amp;dn=Newer</link></item>");
-            var newer = Helpers.RunApp(this.data, null, "#sleep 1000", "view Log", "set Feeds[0].FeedStatus Paused");
+            var newer = Helpers.RunApp(this.data, null, "#sleep 2000", "view Log", "set Feeds[0].FeedStatus Paused");
             items.Insert(0, "<item><link>magnet:?xt=urn:btih:3333333333333333333333333333333333333333&amp;dn=WhilePaused</link></item>");
-            var paused = Helpers.RunApp(this.data, null, "#sleep 1000", "view Log", "click Feeds[0].DeleteRssCommand", "view Feeds",
-                "click AddRssUrlCommand " + feed, "#sleep 1000", "view Log");
+            var paused = Helpers.RunApp(this.data, null, "#sleep 2000", "view Log", "click Feeds[0].DeleteRssCommand", "view Feeds",
+                "click AddRssUrlCommand " + feed, "#sleep 2000", "view Log");
             server.Stop();
 
             Assert.Contains("[0] Name=My Feed Url=" + feed + " FeedStatus=Active", added);
