@@ -276,9 +276,10 @@ namespace Torrent.ViewModel
 
         private async Task AddRssUrlAsync(string url)
         {
+            FeedModel feed;
             try
             {
-                var feed = await new RssManager(new Uri(url)).GetFeedInfoAsync();
+                feed = await new RssManager(new Uri(url)).GetFeedInfoAsync();
                 this.Feeds.Add(feed);
                 this.Log.Add("Added feed " + feed.Name);
             }
@@ -287,7 +288,7 @@ namespace Torrent.ViewModel
                 this.Log.Add(string.Format("Could not read feed {0}: {1}", url, ex.Message));
                 return;
             }
-            await this.CheckFeedAsync(this.Feeds.Last());
+            await this.CheckFeedAsync(feed);
         }
 
         /// <summary>

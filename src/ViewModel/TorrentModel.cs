@@ -132,8 +132,8 @@ namespace Torrent.ViewModel
         }
 
         /// <summary>
-        /// Set once a file priority was changed, so the saved priorities are applied again on the
-        /// next start.
+        /// Set when a file asks for its priority to be pushed (a priority change, or the file
+        /// reaching 100%), so the saved priorities are applied again when the torrent is restored.
         /// </summary>
         public bool PushPriority { get; private set; }
 

@@ -272,7 +272,7 @@ namespace Windows.UI.Xaml
             {
                 var name = part.Split('[')[0];
                 if (name.Length > 0)
-                    value = value.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(value);
+                    value = value.GetType().GetProperty(name).GetValue(value);
                 foreach (var index in part.Split('[').Skip(1))
                     value = ((IList)value)[int.Parse(index.TrimEnd(']'))];
             }
