@@ -122,7 +122,8 @@ namespace Torrent.ViewModel
         }
 
         /// <summary>
-        /// Hands the limits to the engine; the speeds are set in kilobytes a second.
+        /// Hands the settings to the engine; Settings keeps the speeds in kilobytes a second, the
+        /// engine takes bytes.
         /// </summary>
         private void ApplySettings()
         {
