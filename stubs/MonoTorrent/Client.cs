@@ -128,7 +128,7 @@ namespace MonoTorrent.Client
 
         public Torrent Torrent { get; private set; }
         public InfoHash InfoHash { get; private set; }
-        public string SavePath { get; private set; }
+        internal string SavePath { get; private set; }
         public TorrentState State { get; private set; }
         public bool HashChecked { get; private set; }
         public ConnectionMonitor Monitor { get; } = new ConnectionMonitor();
@@ -268,7 +268,7 @@ namespace MonoTorrent.Client
 
         public EngineSettings Settings { get; private set; }
         public ConnectionManager ConnectionManager { get; } = new ConnectionManager();
-        public List<TorrentManager> Torrents { get; } = new List<TorrentManager>();
+        internal List<TorrentManager> Torrents { get; } = new List<TorrentManager>();
 
         public int TotalDownloadSpeed { get { return this.Torrents.Sum(t => t.Monitor.DownloadSpeed); } }
         public int TotalUploadSpeed { get { return this.Torrents.Sum(t => t.Monitor.UploadSpeed); } }

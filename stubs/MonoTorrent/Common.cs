@@ -108,15 +108,15 @@ namespace MonoTorrent.Common
 
         public int Length { get { return this.bits.Length; } }
 
-        public bool this[int index]
+        internal bool this[int index]
         {
             get { return this.bits[index]; }
-            internal set { this.bits[index] = value; }
+            set { this.bits[index] = value; }
         }
 
-        public int TrueCount { get { return this.bits.Count(b => b); } }
+        internal int TrueCount { get { return this.bits.Count(b => b); } }
 
-        public bool AllTrue { get { return this.bits.All(b => b); } }
+        internal bool AllTrue { get { return this.bits.All(b => b); } }
 
         /// <summary>
         /// 0 to 100.
@@ -173,7 +173,7 @@ namespace MonoTorrent.Common
 
         public string Name { get; private set; }
         public TorrentFile[] Files { get; private set; }
-        public int PieceLength { get; private set; }
+        internal int PieceLength { get; private set; }
         public long Size { get; private set; }
         public InfoHash InfoHash { get; private set; }
         public string TorrentPath { get; private set; }

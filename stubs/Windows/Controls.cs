@@ -97,7 +97,7 @@ namespace Windows.UI.Xaml.Controls
 
     public class ScrollViewer : ContentControl
     {
-        public double VerticalOffset { get; private set; }
+        internal double VerticalOffset { get; private set; }
 
         public void ScrollToVerticalOffset(double offset)
         {

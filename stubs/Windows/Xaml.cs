@@ -157,22 +157,22 @@ namespace Windows.UI.Xaml
 
     public class FrameworkElement : UIElement
     {
-        private readonly Dictionary<DependencyProperty, Binding> bindings = new Dictionary<DependencyProperty, Binding>();
-
         public object DataContext { get; set; }
         public string Name { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double ActualWidth { get; internal set; }
-        public double ActualHeight { get; internal set; }
+        public double ActualWidth { get; }
+        public double ActualHeight { get; }
         public Style Style { get; set; }
 
         public event RoutedEventHandler Loaded;
         public event EventHandler<SizeChangedEventArgs> SizeChanged;
 
+        /// <summary>
+        /// Bindings are evaluated by the XAML layout, which does not run here.
+        /// </summary>
         public void SetBinding(DependencyProperty dp, Binding binding)
         {
-            this.bindings[dp] = binding;
         }
 
         /// <summary>
@@ -203,8 +203,6 @@ namespace Windows.UI.Xaml
         }
 
         public Rect Bounds { get; } = new Rect(0, 0, 1366, 768);
-        public bool Visible { get; private set; } = true;
-
         public UIElement Content
         {
             get { return this.content; }
@@ -224,7 +222,6 @@ namespace Windows.UI.Xaml
 
         internal void SetVisible(bool visible)
         {
-            this.Visible = visible;
             if (!visible)
                 this.Activated?.Invoke(this, new Core.WindowActivatedEventArgs(Core.CoreWindowActivationState.Deactivated));
             this.VisibilityChanged?.Invoke(this, new Core.VisibilityChangedEventArgs(visible));
