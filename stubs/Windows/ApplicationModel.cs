@@ -367,6 +367,14 @@ namespace Windows.UI.Notifications
         {
             return Task.Run(() => this.Activated?.Invoke(this, null));
         }
+
+        /// <summary>
+        /// A toast times out or is swiped away off the UI thread, as on Windows.
+        /// </summary>
+        internal Task DismissAsync()
+        {
+            return Task.Run(() => this.Dismissed?.Invoke(this, new ToastDismissedEventArgs()));
+        }
     }
 
     public sealed class ToastNotifier

@@ -226,6 +226,9 @@ namespace Windows.UI.Xaml
                     case "toast":
                         await LastToast.ActivateAsync();
                         break;
+                    case "dismiss":
+                        await LastToast.DismissAsync();
+                        break;
                     case "close":
                         if (OpenPopup != null && OpenPopup.IsLightDismissEnabled)
                             OpenPopup.IsOpen = false;

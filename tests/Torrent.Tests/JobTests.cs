@@ -117,9 +117,11 @@ namespace Torrent.Tests
         [Fact]
         public void HideWhileDownloading_Toasts_AndTheNoticeCanBeTurnedOff()
         {
-            var output = Helpers.RunApp(this.data, this.Torrent("running").Path, "#sleep 2500", "hide", "show", "toast", "2", "toast");
+            var output = Helpers.RunApp(this.data, this.Torrent("running").Path, "#sleep 2500", "hide", "show", "toast", "2", "toast",
+                "hide", "show", "dismiss", "hide");
 
-            Assert.Contains("toast: 1 downloads will be paused", output);
+            // The second hide comes while the first toast is up; after it is dismissed the third one toasts.
+            Assert.Equal(2, Regex.Matches(output, "toast: 1 downloads will be paused").Count);
             Assert.Single(Regex.Matches(output, "dialog: Downloads paused"));
             Assert.Contains("2) Don't tell me again", output);
         }
