@@ -28,6 +28,8 @@ namespace Torrent
     public abstract partial class App : Common.UI.Xaml.Application
     {
         private TorrentAppModel mvm;
+        private Task mvmInitialization;
+        private TypedEventHandler<SettingsPane, SettingsPaneCommandsRequestedEventArgs> paneHandle;
         private ToastNotification toast;
         private IPropertySet Settings;
 
@@ -54,6 +56,7 @@ namespace Torrent
                 // activation or visibility change builds a fresh model instead of reusing the one
                 // being torn down.
                 RootFrame.Content = null;
+                SettingsPane.GetForCurrentView().CommandsRequested -= this.paneHandle;
                 var vm = this.mvm;
                 this.mvm = null;
                 await vm.ShutdownAsync();
@@ -91,19 +94,18 @@ namespace Torrent
         }
 
         /// <summary>
-        /// Does nothing when mvm is already set, so calling it again from every activation path and
-        /// every return to visibility is harmless.
+        /// When mvm is already set it only waits for its initialization, so calling it again from
+        /// every activation path and every return to visibility is harmless.
         /// </summary>
         private async Task InitializeMainPageAsync()
         {
             RoutedEventHandler loadedHandle = null;
-            TypedEventHandler<SettingsPane, SettingsPaneCommandsRequestedEventArgs> paneHandle = null;
             if (this.mvm == null)
             {
                 // The loading page stays visible while the model initializes asynchronously.
                 RootFrame.Content = new Loading();
                 this.mvm = new TorrentAppModel();
-                await this.mvm.EnsureInitializedAsync();
+                await (this.mvmInitialization = this.mvm.EnsureInitializedAsync());
                 RootFrame.Content = mainframe = new ContentControl
                 {
                     DataContext = this.mvm,
@@ -176,6 +178,8 @@ namespace Torrent
                         popup.IsOpen = false;
                 };
             }
+            else
+                await this.mvmInitialization;
         }
 
         private void onSettingsCommand(IUICommand command)
@@ -397,6 +401,8 @@ namespace Torrent
 
         private async void toast_Activated(ToastNotification sender, object args)
         {
+            // A clicked toast is gone as a dismissed one is, so the next hide may toast again.
+            this.canShowNewToast = true;
             // The toast event arrives off the UI thread, so the dialog is shown through RunAsync.
             await App.Current.RunAsync<Task>(async () => await this.TryShowNotification());
         }

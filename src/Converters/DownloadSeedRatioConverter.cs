@@ -6,8 +6,7 @@ namespace Torrent.Converters
     public class DownloadSeedRatioConverter: IValueConverter
     {
         /// <summary>
-        /// Index 0 is NaN. IndexOf can never find NaN, so that slot is reachable only through
-        /// ConvertBack.
+        /// Index 0 is NaN; float equality treats NaN as equal to itself, so IndexOf finds it.
         /// </summary>
         private static float[] ratios = new float[] { float.NaN, 0.09f, .17f, .2f, .25f, .33f, .5f, .66f, .75f, .80f, .83f, .91f};
 
@@ -15,10 +14,10 @@ namespace Torrent.Converters
         {
             float val = (float)value;
 
-            // Zero maps to NaN. A value not in the table gives -1 from IndexOf. The match is exact
-            // float equality.
+            // Zero maps to the NaN slot. A value not in the table gives -1 from IndexOf. The match
+            // is exact float equality.
             if (val == 0)
-                return float.NaN;
+                return 0;
 
             return Array.IndexOf(ratios, val);
         }

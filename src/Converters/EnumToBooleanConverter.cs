@@ -16,7 +16,7 @@ namespace Torrent.Converters
         public object ConvertBack(object value, Type targetType, object parameter, string culture)
         {
             // Unchecking returns UnsetValue, so only the checked button updates the source.
-            if (value.Equals(false))
+            if (!true.Equals(value))
                 return Windows.UI.Xaml.DependencyProperty.UnsetValue;
 
             return parameter;

@@ -20,12 +20,12 @@ namespace Torrent.Converters
             // null   = value was reset
             // false  = radiobutton was checked off
             // true   = radiobutton was checked
-            if (value.Equals(false))
+            if (!true.Equals(value))
             {
-                return FeedStatus.Paused;
+                return Windows.UI.Xaml.DependencyProperty.UnsetValue;
             }
 
-            return FeedStatus.Active;
+            return Enum.ToObject(typeof(FeedStatus), parameter);
         }
     }
 }

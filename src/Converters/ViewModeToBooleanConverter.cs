@@ -20,7 +20,7 @@ namespace Torrent.Converters
             // null   = value was reset
             // false  = radiobutton was checked off
             // true   = radiobutton was checked
-            if (value.Equals(false))                  // Prevent the state of inactive radiobutton
+            if (!true.Equals(value))                  // Prevent the state of inactive radiobutton
                 return Windows.UI.Xaml.DependencyProperty.UnsetValue;
 
             // The parameter must already be a ViewMode. Unlike Convert, this line doesn't cast

@@ -23,11 +23,11 @@ namespace Torrent.Extensions
         	);
 
         /// <summary>
-        /// regInt removes every non-digit, which also removes a minus sign. regFloat removes only a
-        /// non-digit directly followed by a dot.
+        /// regInt removes every non-digit, which also removes a minus sign. regFloat removes every
+        /// character but digits and the decimal separators.
         /// </summary>
         private static Regex regInt = new Regex(@"\D");
-        private static Regex regFloat = new Regex(@"\D\.");
+        private static Regex regFloat = new Regex(@"[^\d\.,]");
         public static bool GetIsInteger(DependencyObject obj)
         {
             return (bool)obj.GetValue(IsIntegerProperty);
@@ -79,12 +79,9 @@ namespace Torrent.Extensions
             var tb = (TextBox)sender;
             tb.Text = regFloat.Replace(tb.Text, string.Empty);
             float num;
-            // If the parse fails, num is 0, so the next line sets the text to "0" in any case.
+            // A text that parses is left as typed, so "2." can still become "2.5".
             if (!float.TryParse(tb.Text, out num))
                 tb.Text = "0";
-            // This overwrites the text with the number re-formatted for the current culture, even
-            // when the parse worked.
-            tb.Text = num.ToString();
         }
     }
 }

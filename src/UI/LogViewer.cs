@@ -22,8 +22,8 @@ namespace Torrent.UI
         }
 
         /// <summary>
-        /// Looks up the template parts and subscribes again on every size change, so each resize
-        /// adds one more handler.
+        /// Looks up the template parts on every size change; the handler is removed before it is
+        /// added, so the collection holds it once.
         /// </summary>
         void LogViewer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
@@ -34,6 +34,7 @@ namespace Torrent.UI
             // The ItemsSource must implement INotifyCollectionChanged, or c is null and the next
             // line throws.
             var c = log.ItemsSource as INotifyCollectionChanged;
+            c.CollectionChanged -= src_CollectionChanged;
             c.CollectionChanged += src_CollectionChanged;
         }
 

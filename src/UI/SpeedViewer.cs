@@ -16,7 +16,7 @@ namespace Torrent.UI
     public class SpeedViewer : Control
     {
         Canvas canvas;
-        static int MAX_POINTS_DISPLAY;
+        int MAX_POINTS_DISPLAY;
         double width;
         double height;
         Polyline pgline;
@@ -182,7 +182,7 @@ namespace Torrent.UI
                 // The first point sits at x = 0 on the baseline. Each sample then steps sx to the
                 // right, so the last sample lands at x = width.
                 var sx = width / count;
-                mls = arr.Max();
+                mls = arr.DefaultIfEmpty().Max();
 
                 if (plineDown != null)
                 {
@@ -223,7 +223,7 @@ namespace Torrent.UI
                 var y1 = height;
                 var x1 = 0D;
                 var sx = width / count;
-                mls = Math.Max(mls, arr.Max());
+                mls = Math.Max(mls, arr.DefaultIfEmpty().Max());
 
                 if (plineUp != null)
                 {

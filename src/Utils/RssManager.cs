@@ -84,7 +84,7 @@ namespace Torrent.Utils
                         // so a later failure does not bring these links back on the next check.
                         if (result.Count() == 0)
                         {
-                            settings.Values["feed_" + this.uri.AbsoluteUri] = uri.AbsoluteUri; //first is new download link
+                            settings.Values["feed_" + this.uri.AbsoluteUri] = link; //first is new download link
                         }
                         result.Add(uri);
                     }
@@ -120,15 +120,15 @@ namespace Torrent.Utils
                     // after another.
                     foreach (Uri uri in torrentLinks.Where(l => l.Scheme != "magnet").AsParallel().WithDegreeOfParallelism(4))
                     {
-                        // A failed download is outside the inner try and ends the loop through the
-                        // outer catch, skipping the remaining links.
-                        byte[] content = await this.DownloadTorrentContent(uri);
+                        // A failed download is reported like a failed save, and the remaining links
+                        // are still fetched.
                         Exception exception = null;
                         // A random name keeps torrent files from colliding in the temporary
                         // folder.
                         string name = Guid.NewGuid() + ".torrent";
                         try
                         {
+                            byte[] content = await this.DownloadTorrentContent(uri);
                             StorageFile file = await ApplicationData.Current.TemporaryFolder.CreateFileAsync(name);
                             await FileIO.WriteBytesAsync(file, content);
                             torrentRecieved(file, uri);

@@ -259,9 +259,9 @@ namespace Torrent.ViewModel
             get { return _Port; }
             set
             {
-                // Values from 2049 to 65536 are kept as given; anything else is replaced by a
+                // Values from 2049 to 65535 are kept as given; anything else is replaced by a
                 // random port from 2050 to 65534.
-                if (value > 65536 || value < 2049)
+                if (value > 65535 || value < 2049)
                 {
                     value = rnd.Next(2050, 65535);
                 }

@@ -117,11 +117,11 @@ namespace Torrent.Tests
         [Fact]
         public void HideWhileDownloading_Toasts_AndTheNoticeCanBeTurnedOff()
         {
-            var output = Helpers.RunApp(this.data, this.Torrent("running").Path, "#sleep 2500", "hide", "show", "toast", "2", "toast",
+            var output = Helpers.RunApp(this.data, this.Torrent("running").Path, "#sleep 2500", "hide", "show", "hide", "show", "toast", "2", "toast",
                 "hide", "show", "dismiss", "hide");
 
-            // The second hide comes while the first toast is up; after it is dismissed the third one toasts.
-            Assert.Equal(2, Regex.Matches(output, "toast: 1 downloads will be paused").Count);
+            // The second hide comes while the first toast is up; after it is clicked, and after it is dismissed, the next hide toasts.
+            Assert.Equal(3, Regex.Matches(output, "toast: 1 downloads will be paused").Count);
             Assert.Single(Regex.Matches(output, "dialog: Downloads paused"));
             Assert.Contains("2) Don't tell me again", output);
         }
@@ -167,6 +167,8 @@ namespace Torrent.Tests
                 : Encoding.UTF8.GetBytes("<rss><channel><title>My Feed</title>" + string.Concat(items) + "</channel></rss>"));
             var feed = address + "feed.xml";
             items.Insert(0, string.Format("<item><title>t</title><enclosure url=\"{0}a.torrent\" /><link>{0}page</link></item>", address));
+            // The newest link fails to download, and its text is not in the form Uri gives it.
+            items.Insert(0, "<item><enclosure url=\"http://127.0.0.1:1/gone.torrent?name=The File\" /></item>");
 
             var added = Helpers.RunApp(this.data, null, "click AddRssUrlCommand " + feed, "#sleep 2000", "view Feeds", "view Torrents");
             var again = Helpers.RunApp(this.data, null, "#sleep 2000", "view Log");
@@ -181,6 +183,7 @@ namespace Torrent.Tests
             Assert.Contains("Name=enclosed", added);
             Assert.Contains("Name=FromFeed", added);
             Assert.DoesNotContain("Added", again);
+            Assert.DoesNotContain("already", again);
             Assert.Contains("Added Newer", newer);
             Assert.DoesNotContain("WhilePaused is already", paused.Substring(0, paused.IndexOf("Added feed")));
             Assert.DoesNotContain("Added WhilePaused", paused.Substring(0, paused.IndexOf("Added feed")));

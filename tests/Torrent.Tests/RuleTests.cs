@@ -88,12 +88,15 @@ namespace Torrent.Tests
         {
             var ratio = new DownloadSeedRatioConverter();
 
-            Assert.Equal(float.NaN, ratio.Convert(0f, null, null, null));
+            Assert.Equal(0, ratio.Convert(0f, null, null, null));
+            Assert.Equal(0, ratio.Convert(ratio.ConvertBack(0, null, null, null), null, null, null));
             Assert.Equal(6, ratio.Convert(.5f, null, null, null));
             Assert.Equal(.5f, ratio.ConvertBack(6, null, null, null));
-            Assert.Equal(FeedStatus.Paused, new FeedStatusToBooleanConverter().ConvertBack(false, null, 0, null));
+            Assert.Equal(FeedStatus.Paused, new FeedStatusToBooleanConverter().ConvertBack(true, null, 1, null));
+            Assert.Same(DependencyProperty.UnsetValue, new FeedStatusToBooleanConverter().ConvertBack(false, null, 0, null));
             Assert.Equal(true, new FeedStatusToBooleanConverter().Convert(FeedStatus.Paused, null, 1, null));
             Assert.Same(DependencyProperty.UnsetValue, new EnumToBooleanConverter().ConvertBack(false, null, FeedStatus.Active, null));
+            Assert.Same(DependencyProperty.UnsetValue, new ViewModeToBooleanConverter().ConvertBack(null, null, null, null));
             Assert.Equal('☰', new TorrentStateToHumanViewConverter().Convert(MonoTorrent.Common.TorrentState.Metadata, null, null, null));
         }
 
@@ -138,6 +141,8 @@ namespace Torrent.Tests
             Assert.Equal("7", integer.Text);
             integer.Text = "x";
             Assert.Equal("0", integer.Text);
+            real.Text = "2.";
+            Assert.Equal("2.", real.Text);
             real.Text = "2.5";
             Assert.Equal("2.5", real.Text);
             real.Text = "abc";
