@@ -110,9 +110,7 @@ namespace Torrent.UI
             /// </summary>
             private void Selection_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
             {
-                // The leading "" + has no effect on the result, since String.Join returns a string
-                // either way.
-                Settings.BlockCountryList = "" + String.Join(",",Selection.Select(i => i.Code));
+                Settings.BlockCountryList = String.Join(",",Selection.Select(i => i.Code));
             }
 
             /// <summary>

@@ -35,7 +35,7 @@ namespace Torrent.UI
             base.OnApplyTemplate();
 
             this.canvas = (Canvas)this.FindChildren<Canvas>().FirstOrDefault();
-            pgline = (Polyline)(from Polyline i in canvas.FindChildren<Polyline>() select i).FirstOrDefault();
+            pgline = (from Polyline i in canvas.FindChildren<Polyline>() select i).FirstOrDefault();
 
             this.canvas.Measure(new Size(10240, 10240));
 

@@ -158,13 +158,11 @@ namespace Torrent.Utils
         {
             await initTask;
             var feedNameMatch = regGetFeedInfo.Match(rssContent);
-            var retFeedModel = new FeedModel()
+            return new FeedModel()
             {
                 Name = feedNameMatch.Success ? feedNameMatch.Groups[1].Value : "New feed",
                 Url = uri.AbsoluteUri
             };
-
-            return retFeedModel;
         }
 
         /// <summary>

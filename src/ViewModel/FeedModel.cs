@@ -22,7 +22,7 @@ namespace Torrent.ViewModel
 
         public FeedModel()
         {
-            DeleteRssCommand = new RoutedCommand(new Action<object>(DeleteRssCommandHandler));
+            DeleteRssCommand = new RoutedCommand(DeleteRssCommandHandler);
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace Torrent.ViewModel
         /// </summary>
         private void DeleteRssCommandHandler(object obj)
         {
-            var tvm = (TorrentAppModel)((FrameworkElement)((ContentControl)App.Current.RootFrame).Content).DataContext;
+            var tvm = (TorrentAppModel)((FrameworkElement)App.Current.RootFrame.Content).DataContext;
             var del = tvm.DeleteRssCommand;
             // A missing or disabled app command makes the delete do nothing.
             if (del != null && del.CanExecute)

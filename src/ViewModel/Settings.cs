@@ -42,7 +42,7 @@ namespace Torrent.ViewModel
         {
             ChangeDownloadFolderCommand = new RoutedCommand(ChangeDownloadFolderCommandExecute);
             ObtainProxyCommand = new RoutedCommand(ObtainProxyCommandExecute);
-            GetMoreInfoCommand = new RoutedCommand(GetMoreInfoCommandExecute); ;
+            GetMoreInfoCommand = new RoutedCommand(GetMoreInfoCommandExecute);
             // Defaults are written only for missing keys, so values the user saved survive
             // restarts.
             if(settings.Values["MaxDownloadSpeed"]==null)
@@ -287,20 +287,17 @@ namespace Torrent.ViewModel
             // Without a saved token, a new default folder is created and saved.
             if (!StorageApplicationPermissions.FutureAccessList.ContainsItem(DownloadFolderToken))
             {
-                var folder = await CreateDefaultDownloadFolder();
-                return folder;
+                return await CreateDefaultDownloadFolder();
             }
             else
             {
                 try
                 {
-                    var folder = await StorageApplicationPermissions.FutureAccessList.GetFolderAsync(DownloadFolderToken);
-                    return folder;
+                    return await StorageApplicationPermissions.FutureAccessList.GetFolderAsync(DownloadFolderToken);
                 }
                 catch (System.IO.FileNotFoundException) // file may have been deleted, no problem
                 { }              
-                var folderToUse = await CreateDefaultDownloadFolder();
-                return folderToUse;
+                return await CreateDefaultDownloadFolder();
             }
         }
 
