@@ -123,11 +123,11 @@ namespace Torrent
                         var adControl = (SimpleAdControl)mainframe.FindSingleChild<SimpleAdControl>();
                         if (adControl != null)
                         {
-                            IEnumerable<Grid> items = mainframe.FindChildren<Grid>().Cast<Grid>();
-                            Grid itemsControl = items.FirstOrDefault(i => i.Name == "adControl");
-                            if (adControl != null && itemsControl != null)
+                            IEnumerable<Grid> grids = mainframe.FindChildren<Grid>().Cast<Grid>();
+                            Grid adGrid = grids.FirstOrDefault(i => i.Name == "adControl");
+                            if (adControl != null && adGrid != null)
                             {
-                                itemsControl.Visibility = Visibility.Visible;
+                                adGrid.Visibility = Visibility.Visible;
                                 adControl.Start();
 
                                 // A later purchase in the same session hides and stops the banner
@@ -136,7 +136,7 @@ namespace Torrent
                                 {
                                     if (arg == PRODUCT_PREMIUM)
                                     {
-                                        itemsControl.Visibility = Visibility.Collapsed;
+                                        adGrid.Visibility = Visibility.Collapsed;
                                         adControl.Stop();
                                     }
                                 };
@@ -286,10 +286,10 @@ namespace Torrent
             bool dontCloseMessage = true.Equals(this.Settings["DontCloseMessage"]);
             if (dontCloseMessage)
             {
-                UICommand closeAppCmd = new UICommand(Resources["DontTell"].ToString());
-                IUICommand cmd = await Common.UI.Popups.MessageDialog.ShowAsync(Resources["CloseMessage"].ToString(), Resources["CloseMessageTitle"].ToString(), Common.UI.Popups.MessageDialog.CmdOK, closeAppCmd);
+                UICommand dontTellCmd = new UICommand(Resources["DontTell"].ToString());
+                IUICommand cmd = await Common.UI.Popups.MessageDialog.ShowAsync(Resources["CloseMessage"].ToString(), Resources["CloseMessageTitle"].ToString(), Common.UI.Popups.MessageDialog.CmdOK, dontTellCmd);
 
-                if (cmd == closeAppCmd)
+                if (cmd == dontTellCmd)
                 {
                     // Choosing the "don't tell" command sets the flag to false, and the visibility
                     // handler only writes true over a missing or true value, so the notice stays

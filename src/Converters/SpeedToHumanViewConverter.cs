@@ -17,15 +17,15 @@ namespace Torrent.Converters
             if (speed < 1000)
                 return string.Format(formatStr[0], speed);
 
-            var divisor = mul;
+            var factor = mul;
 
 
             // Each step divides by another 1024, moving up one unit until the rounded value is
             // below 1000. For example, 1,500,000 gives 1464.8 kb, which is too large, then 1.43
             // Mb.
-            for (int x = 1; x < formatStr.Length; ++x, divisor *= mul)
+            for (int x = 1; x < formatStr.Length; ++x, factor *= mul)
             {
-                var num = speed * divisor;
+                var num = speed * factor;
 
                 if (Math.Round(num) < 1000.0)
                 {

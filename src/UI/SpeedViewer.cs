@@ -16,10 +16,10 @@ namespace Torrent.UI
     public class SpeedViewer : Control
     {
         Canvas canvas;
-        int MAX_POINTS_DISPLAY;
+        int maxPointsDisplayed;
         double width;
         double height;
-        Polyline pgline;
+        Polyline axisLine;
         Brush downBrush;
         Brush upBrush;
         Polyline plineDown;
@@ -35,7 +35,7 @@ namespace Torrent.UI
             base.OnApplyTemplate();
 
             this.canvas = (Canvas)this.FindChildren<Canvas>().FirstOrDefault();
-            pgline = (from Polyline i in canvas.FindChildren<Polyline>() select i).FirstOrDefault();
+            axisLine = (from Polyline i in canvas.FindChildren<Polyline>() select i).FirstOrDefault();
 
             this.canvas.Measure(new Size(10240, 10240));
 
@@ -53,7 +53,7 @@ namespace Torrent.UI
 
             // The chart keeps one sample per 5 pixels of width, so a width of 400 holds 80
             // samples.
-            MAX_POINTS_DISPLAY = (int)this.ActualWidth / 5;
+            maxPointsDisplayed = (int)this.ActualWidth / 5;
 
             this.UpdateCharts();
             this.UpdateAxis();
@@ -71,21 +71,21 @@ namespace Torrent.UI
             if (width == 0 || height == 0)
                 return;
 
-            if (pgline != null)
+            if (axisLine != null)
             {
-                pgline.Points.Clear();
+                axisLine.Points.Clear();
                 // The axis runs down the left edge and then along the bottom: the top-left corner,
                 // the bottom-left corner, then the bottom-right corner.
-                pgline.Points.Add(new Point(0, 0));
-                pgline.Points.Add(new Point(0, height));
-                pgline.Points.Add(new Point(width, height));
+                axisLine.Points.Add(new Point(0, 0));
+                axisLine.Points.Add(new Point(0, height));
+                axisLine.Points.Add(new Point(width, height));
             }
 
-            var tbk = (from TextBlock i in canvas.FindChildren<TextBlock>() where i.Name == "maxspeed" select i).FirstOrDefault();
-            if (tbk != null)
+            var maxSpeedText = (from TextBlock i in canvas.FindChildren<TextBlock>() where i.Name == "maxspeed" select i).FirstOrDefault();
+            if (maxSpeedText != null)
             {
                 // The binding is set again on every axis update.
-                tbk.SetBinding(TextBlock.TextProperty, new Binding
+                maxSpeedText.SetBinding(TextBlock.TextProperty, new Binding
                 {
                     Path = new PropertyPath("MaxSpeed"),
                     Source = this,
@@ -169,12 +169,12 @@ namespace Torrent.UI
 
             // Only the newest samples are shown, and the count comes from the download collection;
             // this is valid only because the lengths matched above.
-            var skp = Math.Max(0, this.VolumeDownPerSecond.Count - MAX_POINTS_DISPLAY);
-            int mls = 0;
+            var skip = Math.Max(0, this.VolumeDownPerSecond.Count - maxPointsDisplayed);
+            int maxVisible = 0;
 
             if (this.VolumeDownPerSecond != null)
             {
-                var arr = this.VolumeDownPerSecond.Skip(skp).Take(MAX_POINTS_DISPLAY).ToArray();
+                var arr = this.VolumeDownPerSecond.Skip(skip).Take(maxPointsDisplayed).ToArray();
 
                 var count = arr.Length;
                 var y1 = height;
@@ -182,7 +182,7 @@ namespace Torrent.UI
                 // The first point sits at x = 0 on the baseline. Each sample then steps sx to the
                 // right, so the last sample lands at x = width.
                 var sx = width / count;
-                mls = arr.DefaultIfEmpty().Max();
+                maxVisible = arr.DefaultIfEmpty().Max();
 
                 if (plineDown != null)
                 {
@@ -217,13 +217,13 @@ namespace Torrent.UI
 
             if (this.VolumeUpPerSecond != null)
             {
-                var arr = this.VolumeUpPerSecond.Skip(skp).Take(MAX_POINTS_DISPLAY).ToArray();
+                var arr = this.VolumeUpPerSecond.Skip(skip).Take(maxPointsDisplayed).ToArray();
 
                 var count = arr.Length;
                 var y1 = height;
                 var x1 = 0D;
                 var sx = width / count;
-                mls = Math.Max(mls, arr.DefaultIfEmpty().Max());
+                maxVisible = Math.Max(maxVisible, arr.DefaultIfEmpty().Max());
 
                 if (plineUp != null)
                 {
@@ -255,7 +255,7 @@ namespace Torrent.UI
 
             // This is the highest visible sample, so it can be lower than the max used for
             // scaling. The maxspeed label shows it through the binding.
-            this.MaxSpeed = mls;
+            this.MaxSpeed = maxVisible;
         }
 
         /// <summary>

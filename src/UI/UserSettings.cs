@@ -15,16 +15,16 @@ namespace Torrent.UI
     /// </summary>
     public class UserSettings : Control
     {        
-        Settings datacontext;
+        Settings settings;
 
-        internal UserSettings(Settings datacontext)
+        internal UserSettings(Settings settings)
         {
             this.DefaultStyleKey = typeof(UserSettings);
-            this.datacontext = datacontext;
+            this.settings = settings;
 
             // Bindings read the anonymous object's properties by name: Settings, GenerateRandom,
             // ChangeDownload and Ratios.
-            this.DataContext = new { Settings = datacontext, GenerateRandom = new Common.Input.RoutedCommand(GenerateRandomCommandHandler), ChangeDownload = new Common.Input.RoutedCommand(ChangeDownloadFolderCommandHandler), Ratios = _Ratios };
+            this.DataContext = new { Settings = settings, GenerateRandom = new Common.Input.RoutedCommand(GenerateRandomCommandHandler), ChangeDownload = new Common.Input.RoutedCommand(ChangeDownloadFolderCommandHandler), Ratios = _Ratios };
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Torrent.UI
             // folder is null when the user cancels, and the setting is then left unchanged.
             if (folder != null)
             {
-                datacontext.SetDownloadFolder(folder);
+                settings.SetDownloadFolder(folder);
 
                 await Common.UI.Popups.MessageDialog.ShowAsync(App.Current.Resources["DownFolderChanged"].ToString(), App.Current.Resources["DownFolderChangedTitle"].ToString());
             }
@@ -63,7 +63,7 @@ namespace Torrent.UI
         void GenerateRandomCommandHandler(object obj)
         {
             // Next's upper bound is exclusive, so the port falls in the range 2050 to 65534.
-            datacontext.Port = UserSettings.rnd.Next(2050, 65535);
+            settings.Port = UserSettings.rnd.Next(2050, 65535);
         }        
     }
 }

@@ -17,10 +17,10 @@ namespace Torrent.Utils
             {
                 var child = VisualTreeHelper.GetChild(o, childIndex);
                 if (child is T) yield return child;
-                foreach (var childrenOfT in child.FindChildren<T>())
+                foreach (var childOfT in child.FindChildren<T>())
                 {
-                    if (childrenOfT is T)
-                        yield return childrenOfT;
+                    if (childOfT is T)
+                        yield return childOfT;
                 }
 
             }
@@ -38,10 +38,10 @@ namespace Torrent.Utils
             {
                 var child = VisualTreeHelper.GetChild(o, childIndex);
                 if (child is T) return child;
-                foreach (var childrenOfT in child.FindChildren<T>())
+                foreach (var childOfT in child.FindChildren<T>())
                 {
-                    if (childrenOfT is T)
-                        return childrenOfT;
+                    if (childOfT is T)
+                        return childOfT;
                 }
 
             }

@@ -47,7 +47,7 @@ namespace Torrent.Utils
 
         private List<Uri> FetchTorrentLinks()
         {
-            string lastRss = settings.Values["feed_" + uri.AbsoluteUri] as string;
+            string lastLink = settings.Values["feed_" + uri.AbsoluteUri] as string;
             Match matchItems = regGetItems.Match(rssContent);
             List<Uri> result = new List<Uri>();
             // Only the first 20 items are examined; i is incremented in the condition, so the
@@ -75,7 +75,7 @@ namespace Torrent.Utils
                     string link = System.Net.WebUtility.HtmlDecode(rssContent.Substring(linkIndex, linkLength));
                     // Items are assumed newest first, so reaching the remembered link means
                     // everything after it was already seen.
-                    if (link == lastRss) break;
+                    if (link == lastLink) break;
 
                     Uri uri;
                     if (Uri.TryCreate(link, UriKind.Absolute, out uri))
